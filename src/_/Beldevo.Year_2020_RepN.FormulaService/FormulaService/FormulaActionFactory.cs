@@ -1,0 +1,21 @@
+using Beldevo.Model;
+
+namespace Beldevo.Year_2020_Rep.Formula.FormulaService
+{
+    public class FormulaActionFactory
+    {
+        public static FormulaAction CreateFormulaAction(int type)
+        {
+            FormulaAction fa = null;
+            switch (type)
+            {
+                case 1: fa = new FormulaCommenAction(); break;
+                case 2: fa = new FormulaManyAction(); break;
+                case 3: fa = new FormulaSpecialAction(); break;
+                default: fa = null; break;
+            }
+            return fa;
+        }
+
+    }
+}
