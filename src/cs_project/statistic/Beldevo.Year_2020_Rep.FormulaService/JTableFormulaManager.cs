@@ -564,6 +564,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
         public bool AddorSaveFormula(ModelFormulaItem _Formula)
         {
             ModelFormulaItem _Formula2 = _Formula.DeepCloneWithCollection();
+            _Formula2.InitialData();
             ModelFormulaItem modelFormulaItem = FingdById(_Formula2.FormulaID);
             if (modelFormulaItem != null)
             {
@@ -660,6 +661,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
         public void ClearDate()
         {
             JTableFormulaQueue.Instance.ModelFormulaItemCollection.Clear();
+            JTableFormulaQueue.Instance.jTableValidateDicClear();
         }
 
         #endregion

@@ -1,0 +1,9 @@
+namespace Beldevo.Year_2020_Rep.Model.Enums
+{
+    public enum DataBaseOptions
+    {
+        mysql,
+        sqlserver,
+        sqlite
+    }
+}
