@@ -27,7 +27,10 @@ namespace GemBox.Spreadsheet
                     while (reader.Read())
                     {
                         object[] values = new object[reader.FieldCount];
-                        reader.GetValues(values);
+                        for (int i = 0; i < values.Length; i++)
+                        {
+                            values[i] = reader.GetValue(i);
+                        }
                         sheet.Rows.Add(new ExcelRow(sheet.Rows.Count, values));
                     }
                     file.Worksheets.Add(sheet);
