@@ -21,14 +21,8 @@ namespace Beldevo.Year_2020_Rep.FormulaService.Example
         {
             // 配置和数据库放在临时目录
             string folder = Path.Combine(Path.GetTempPath(), "formulaservice-example-" + Guid.NewGuid().ToString("N"));
-            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "2020");
             UserContext.Instance.CurrentYearConfigPath = Path.Combine(folder, "Config", "2020");
-            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(UserContext.Instance.CurrentYearConfigPath, file.Substring(shipped.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            Directory.CreateDirectory(folder);
             DataBaseHelper.Manager = new DataBaseManager { DataBaseOption = DataBaseOptions.sqlite, ConnectionString = "Data Source=" + Path.Combine(folder, "report.db") };
             DataBaseHelper.ExecuteNonQuery(null, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sql", "Schema.sql")));
 

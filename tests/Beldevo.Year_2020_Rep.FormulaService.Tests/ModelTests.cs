@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.Linq;
 using Beldevo.Model;
 using Beldevo.Year_2020_Rep.Formula.Service;
@@ -28,18 +29,24 @@ namespace FormulaService.Tests
                 new object[] { "1", "f1", "a", "j1_1", "a1", 1 }, new object[] { "2", "f1", "dwdm", "", "", 2 });
         }
 
+        private static List<T> Read<T>(DataTable table, Func<DbDataReader, T> load)
+        {
+            List<T> items = new List<T>();
+            using (DataTableReader reader = table.CreateDataReader())
+            {
+                while (reader.Read())
+                {
+                    items.Add(load(reader));
+                }
+            }
+            return items;
+        }
+
         [Fact]
         public void FormulaItemsComeFromRowsAndReaders()
         {
             List<ModelFormulaItem> fromRows = ModelFormulaItem.DataTableToList(FormulaRows());
-            List<ModelFormulaItem> fromReader = new List<ModelFormulaItem>();
-            using (DataTableReader reader = FormulaRows().CreateDataReader())
-            {
-                while (reader.Read())
-                {
-                    fromReader.Add(new ModelFormulaItem(reader));
-                }
-            }
+            List<ModelFormulaItem> fromReader = Read(FormulaRows(), reader => new ModelFormulaItem(reader));
 
             Assert.Equal("f1|j1|a > 0|错误|2|1|3|sum_1|j1_1|3", Describe(fromRows[0]));
             Assert.Equal(string.Empty, fromRows[1].ErrorInfo);
@@ -57,14 +64,7 @@ namespace FormulaService.Tests
         public void ParamMapsComeFromRowsAndReaders()
         {
             List<ModelParamMapColumn> fromRows = ModelParamMapColumn.DataTableToList(ParamRows());
-            List<ModelParamMapColumn> fromReader = new List<ModelParamMapColumn>();
-            using (DataTableReader reader = ParamRows().CreateDataReader())
-            {
-                while (reader.Read())
-                {
-                    fromReader.Add(new ModelParamMapColumn(reader));
-                }
-            }
+            List<ModelParamMapColumn> fromReader = Read(ParamRows(), reader => new ModelParamMapColumn(reader));
 
             Func<ModelParamMapColumn, string> describe = p => string.Join("|", p.Id, p.FormulaID, p.ParamName, p.DbTableName, p.DbColumnName, p.ParamType);
             Assert.Equal(new[] { "1|f1|a|j1_1|a1|1", "2|f1|dwdm|||2" }, fromRows.Select(describe));
