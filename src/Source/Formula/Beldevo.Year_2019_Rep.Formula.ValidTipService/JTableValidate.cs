@@ -485,10 +485,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
         private void Deletjblrdbvalidtip()
         {
-            if (tableSetting != null)
-            {
-                DALResolver.Instance.Resolve<Beldevo.Year_2020_Rep.IDAL.Ijblrdbvalidtip>().DeleteByDWDM(tableSetting.DWDM, null);
-            }
+            DALResolver.Instance.Resolve<Beldevo.Year_2020_Rep.IDAL.Ijblrdbvalidtip>().DeleteByDWDM(tableSetting.DWDM, null);
         }
 
         /// <summary>
