@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using Beldevo.Year_2020_Rep.DataAccess.DataHelper;
 using Beldevo.Year_2020_Rep.Model.Enums;
 using Mono.Data.Sqlite;
@@ -41,7 +40,7 @@ namespace Beldevo.Year_2020_Rep.DataAccess.SqlHelper
             set { _manager = value; }
         }
 
-        public static DbConnection CreateConnection()
+        private static DbConnection CreateConnection()
         {
             DbConnection connection;
             switch (Manager.DataBaseOption)
@@ -72,7 +71,7 @@ namespace Beldevo.Year_2020_Rep.DataAccess.SqlHelper
         {
             using (DbConnection connection = CreateConnection())
             {
-                return Fill(connection, null, sql, values);
+                return Fill(connection, sql, values);
             }
         }
 
@@ -237,10 +236,10 @@ namespace Beldevo.Year_2020_Rep.DataAccess.SqlHelper
                 .Select(line => FileDataWriter.SplitLine(line, separator));
         }
 
-        internal static DataSet Fill(DbConnection connection, DbTransaction trans, string sql, params object[] values)
+        internal static DataSet Fill(DbConnection connection, string sql, params object[] values)
         {
             DataSet dataSet = new DataSet();
-            using (DbCommand command = CreateCommand(connection, trans, sql, values))
+            using (DbCommand command = CreateCommand(connection, null, sql, values))
             using (DbDataReader reader = command.ExecuteReader())
             {
                 do

@@ -16,7 +16,7 @@ namespace Beldevo.Year_2020_Rep.DataAccess.SqlHelper
             using (SqliteConnection connection = new SqliteConnection(connectionString))
             {
                 connection.Open();
-                return DataBaseHelper.Fill(connection, null, sql);
+                return DataBaseHelper.Fill(connection, sql);
             }
         }
     }
