@@ -131,11 +131,10 @@ namespace FormulaService.Tests
             return new JTableSetting { DWDM = dwdm, DQDM = dwdm.Substring(0, 6), DWMC = "测试学校", LSGXDM = "1", XXLBDM = xxlbdm, JGS = 1 };
         }
 
-        public static readonly DataBaseOptions[] DataBases = { DataBaseOptions.sqlite, DataBaseOptions.mysql };
-
         public static IEnumerable<object[]> EachDataBase()
         {
-            return DataBases.Select(d => new object[] { d });
+            yield return new object[] { DataBaseOptions.sqlite };
+            yield return new object[] { DataBaseOptions.mysql };
         }
 
         /// <summary>
