@@ -98,12 +98,17 @@ namespace FormulaService.Tests
         {
             ModelFormulaItem item = NewFormula("f", "a > 0", Cell("a", "j1_1", "a"));
             item.IntermediateResultsList.Add(NewFormula("f", "a", Cell("a", "j1_1", "a")));
-            ModelFormulaItem copy = new ModelFormulaItem();
+            item.RunType = 3;
+            ModelFormulaItem copy = NewFormula("g", "b > 0");
 
             copy.CopyDataFromObject(item);
 
             Assert.True(copy.IsSameValue(item));
+            Assert.Equal(3, copy.RunType);
             Assert.Equal("a", copy.ModelParamMapColumnList.Single().ParamName);
+            copy.RunType = 1;
+            Assert.False(copy.IsSameValue(item));
+            copy.RunType = 3;
             copy.IntermediateResultsList[0].Formula = "a + 1";
             Assert.False(copy.IsSameValue(item));
         }

@@ -91,6 +91,9 @@ namespace FormulaService.Tests
 
             Assert.True(validate.ValidateAndSavejblrdbvalidtipList(Staff(100), Staff(100), School(), 1));
             Assert.Empty(Stored());
+
+            validate.ValidateAndSavejblrdbvalidtipList(Staff(157), Staff(100), School(), 1);
+            Assert.Equal(new[] { "110101001|jzgzs|157|100|5700|1|" }, Stored());
         }
 
         [Theory]

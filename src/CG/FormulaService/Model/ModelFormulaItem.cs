@@ -187,6 +187,7 @@ namespace Beldevo.Model
             Extend = param._Extend;
             DbTableName = param._DbTableName;
             CreatTime = param._CreatTime;
+            RunType = param._RunType;
             SplitState = param.SplitState;
             ModelFormulaItemStrID = param.ModelFormulaItemStrID;
             HasJTableGjcf = param.HasJTableGjcf;
@@ -231,6 +232,7 @@ namespace Beldevo.Model
             && param.Extend == this._Extend
             && param.DbTableName == this._DbTableName
             && param.SplitState == this._SplitState
+            && param.RunType == this._RunType
             && param.FormulaID == this._FormulaID;
 
             return flag;

@@ -146,7 +146,7 @@ namespace Beldevo.Year_2020_Rep.FormulaService
                 {
                     regex.CurrentValue = currentTableValue;
                     regex.LastValue = lastTableValue;
-                    regex.ZengJian = (long)(Math.Round(ratio, 4, MidpointRounding.AwayFromZero) * 10000);
+                    regex.ZengJian = (long)Math.Round(ratio * 10000, MidpointRounding.AwayFromZero);
                     if (lastTableValue != 0)
                     {
                         regex.ChangeType = ratio > 0 ? 1 : 2;
