@@ -354,7 +354,8 @@ namespace RulesEngine
 
         /// <summary>
         /// A value on the evaluation stack. Exact: compared without tolerance, as the generated code
-        /// compares a Param operand. FromParameter: a parameter's text, a number where it reads as one.
+        /// compares a Param operand that holds a text parameter (one whose value is no number).
+        /// FromParameter: a parameter's text, a number where it reads as one.
         /// </summary>
         private class Operand
         {
@@ -375,7 +376,7 @@ namespace RulesEngine
                         stack.Push(new Operand
                         {
                             Value = call ? Call(item.Express) : Parameter(item.Express),
-                            Exact = _parameters.Keys.Any(k => item.Express.Contains(k)),
+                            Exact = _parameters.Any(p => item.Express.Contains(p.Key) && !double.TryParse(p.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out _)),
                             FromParameter = !call
                         });
                         break;
@@ -521,7 +522,7 @@ namespace RulesEngine
             switch (name)
             {
                 case "max":
-                    return args.Select(Number).Aggregate(0d, Math.Max);
+                    return args.Select(Number).Aggregate(args.Count > 0 ? Number(args[0]) : 0d, Math.Max);
                 case "min":
                     return args.Select(Number).Aggregate(args.Count > 0 ? Number(args[0]) : 0d, Math.Min);
                 case "abs":

@@ -24,6 +24,12 @@ namespace FormulaService.Tests
             Assert.True(_manager.CompileAllFormulaToDll(out msg, _noValues));
 
             Assert.Equal("False", FormulaCSRunManager.Instance.RunFormula("Formulaf", new object[] { 2d }));
+
+            // the then branch can't be reached: a compiler warning, no error
+            _manager.AddorSaveFormula(NewFormula("f", "if 1 > 2 then a > 5 else a > 1", Cell("a", "j1_1", "a")));
+            Assert.True(_manager.CompileAllFormulaToDll(out msg, _noValues));
+
+            Assert.Equal("True", FormulaCSRunManager.Instance.RunFormula("Formulaf", new object[] { 2d }));
         }
 
         [Fact]

@@ -47,11 +47,12 @@ namespace FormulaService.Tests
         [InlineData("a - b == 0", "a=1.000001,b=1,c=0", "True")]
         [InlineData("a - b == 0", "a=1.1,b=1,c=0", "False")]
         [InlineData("a - b > 0 || c - b < 0", "a=1.000001,b=1,c=0.999999", "False")]
-        [InlineData("a == b", "a=1.000001,b=1,c=0", "False")]
+        [InlineData("a == b && a <= b", "a=1.000001,b=1,c=0", "True")]
         [InlineData("a * b + c / 4 - 7 / 2", "a=2,b=3,c=1", "3.25")]
         [InlineData("if a > b then a - b else b - a", "a=2,b=5,c=0", "3")]
         [InlineData("if a > b then a - b", "a=2,b=5,c=0", "")]
         [InlineData("max(a, b, c) + min(a, b) + abs(c - b)", "a=2,b=5,c=-1", "13")]
+        [InlineData("max(a, b) + max(-2, -5)", "a=-2,b=-5,c=0", "-4")]
         public void RunFormulaAgreesWithTheCompiledFormula(string formula, string values, string expected)
         {
             Dictionary<string, string> parameters = Values(values.Split(','));

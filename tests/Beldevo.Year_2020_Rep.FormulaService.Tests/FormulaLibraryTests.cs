@@ -55,6 +55,20 @@ namespace FormulaService.Tests
         }
 
         [Fact]
+        public void CustomFormulasLoadWithoutThePresetFileAndAnUnreadableFileKeepsThem()
+        {
+            _manager.AddorSaveFormula(NewFormula("u1", "d > 0", Cell("d", "j2_1", "d")));
+            File.WriteAllText(JTableFormulaQueue.Instance.FormulaFileName, "<ArrayOfModelFormulaItem>");
+
+            Assert.ThrowsAny<System.Exception>(() => JTableFormulaQueue.Instance.LoadFromFile());
+            Assert.Equal(new[] { "u1" }, _manager.ModelFormulaItemCollection.Select(f => f.FormulaID));
+
+            File.Delete(JTableFormulaQueue.Instance.FormulaFileName);
+            JTableFormulaQueue.Instance.LoadFromFile();
+            Assert.Equal(new[] { "u1" }, _manager.ModelFormulaItemCollection.Select(f => f.FormulaID));
+        }
+
+        [Fact]
         public void RunIdsListTheFormulasSetToRun()
         {
             _manager.AddorSaveFormula(NewFormula("u1", "d > 0", Cell("d", "j2_1", "d")));

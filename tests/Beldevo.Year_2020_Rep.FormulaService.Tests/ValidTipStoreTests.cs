@@ -77,6 +77,20 @@ namespace FormulaService.Tests
 
         [Theory]
         [MemberData(nameof(EachDataBase), MemberType = typeof(TestData))]
+        public void OneValidatorReplacesOnlyTheTipsOfTheFormulasRunForEachSchool(DataBaseOptions dataBase)
+        {
+            UseDataBase(dataBase);
+            DataBaseHelper.ExecuteNonQuery(null, "INSERT INTO validtip (DWDM, FormulaID) VALUES ('110101002', 'more')");
+            JTableValidate validate = new JTableValidate();
+            validate.ValidateAndSaveModelValidtipList(ReportLibrary.OrdinaryReport(), School(), 1);
+
+            validate.ValidateAndSaveModelValidtipList(Report(Table("j1_2", "zxxcfxxlb,x1,x2,y1,y2", new object[] { 0, 5, 1, 3, 2 })), School("110101002"), 1);
+
+            Assert.Equal(new[] { "110101001:more", "110101001:row", "110101002:more", "110101002:row" }, StoredIds());
+        }
+
+        [Theory]
+        [MemberData(nameof(EachDataBase), MemberType = typeof(TestData))]
         public void SaveByInsertReplacesAllTheSchoolsTips(DataBaseOptions dataBase)
         {
             UseDataBase(dataBase);

@@ -44,6 +44,10 @@ namespace Beldevo.Year_"+ UserContext.Instance.CurrentYear.ToString() + @"_Rep.R
         private double max(params double[] nums)
         {
             double result = 0;
+            if (nums != null && nums.Length > 0)
+            {
+                result = nums[0];
+            }
             foreach (var item in nums)
             {
                 if (item > result)
@@ -80,6 +84,10 @@ namespace Beldevo.Year_"+ UserContext.Instance.CurrentYear.ToString() + @"_Rep.R
         private long max(params long[] nums)
         {
             long result = 0;
+            if (nums != null && nums.Length > 0)
+            {
+                result = nums[0];
+            }
             foreach (var item in nums)
             {
                 if (item > result)

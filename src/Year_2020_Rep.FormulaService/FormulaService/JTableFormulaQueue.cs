@@ -162,14 +162,14 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                 }
                 else
                 {
-                    _modelFormulaItemCollection = new ObservableCollection<ModelFormulaItem>();
+                    _modelFormulaItemCollection = File.Exists(FormulaCustomFileName) ? _formulaDal.LoadFromFile(FormulaCustomFileName) : new ObservableCollection<ModelFormulaItem>();
                 }
             }
             catch (Exception ex)
             {
-                log.Debug(ex);
+                log.Error(ex);
                 log.Debug(ex.Message);
-                _modelFormulaItemCollection = new ObservableCollection<ModelFormulaItem>();
+                throw;
             }
             
             
@@ -180,13 +180,16 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
         {
             List<ModelFormulaItem> _modelFormulaItems = null;
             StringBuilder sb = new StringBuilder();
-            tableNames.ForEach(s => sb.Append(s));
+            tableNames.ForEach(s => sb.Append(s).Append(','));
             string key = sb.ToString();
-            if (!_jTableValidateDic.Keys.Contains(key))
+            lock (_padlock)
             {
-                InitialjTableValidateDic(tableNames, key);
+                if (!_jTableValidateDic.Keys.Contains(key))
+                {
+                    InitialjTableValidateDic(tableNames, key);
+                }
+                _modelFormulaItems = _jTableValidateDic[key];
             }
-            _modelFormulaItems = _jTableValidateDic[key];
             return _modelFormulaItems;
         }
 

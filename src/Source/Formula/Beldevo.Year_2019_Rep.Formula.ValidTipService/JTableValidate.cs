@@ -76,10 +76,6 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                 throw new NullReferenceException("学校信息为空！");
             }
 
-            if (dataSetall == null || dataSetall.Tables == null || dataSetall.Tables.Count == 0)
-            {
-                return ValidateResult;
-            }
             _validTip.Clear();
             TableNames.Clear();
             ValidateResult = true;
@@ -88,10 +84,15 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
             ValidateResult = true;
 
+            if (dataSetall == null || dataSetall.Tables == null || dataSetall.Tables.Count == 0)
+            {
+                return ValidateResult;
+            }
 
             RemoveNoDataTableAndGetHaveDataTableNames(dataSetall);
 
             ModelFormulaItems = _jTableFormulaManager.GetModelFormulaItemsByTableNames(TableNames);
+            FormulaIdsList = null;
 
             _validTip.Clear();
 
@@ -143,6 +144,10 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
             foreach (var item in ModelFormulaItems)
             {
+                if (!item.CanRun)
+                {
+                    continue;
+                }
                 try
                 {
                     foreach (var ds in dataSetList)
@@ -422,7 +427,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                     string Reserved = row["Reserved"].ToString();
                     string GJCF = row["GJCF"].ToString();
 
-                    string Key = dwdm + FormulaID + ZXXCFXXLB + Reserved + GJCF;
+                    string Key = string.Join("\u0001", dwdm, FormulaID, ZXXCFXXLB, Reserved, GJCF);
                     dictionaryTipContent.Add(Key,row);
                 }
             }
@@ -437,7 +442,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                     if (tipValidate != null)
                     {
 
-                        string keyjudge = item.DWDM + item.FormulaID + item.ZXXCFXXLB + item.Reserved + item.GJCF;
+                        string keyjudge = string.Join("\u0001", item.DWDM, item.FormulaID, item.ZXXCFXXLB, item.Reserved, item.GJCF);
 
                         if (dictionaryTipContent.Keys.Contains(keyjudge))
                         {
@@ -833,10 +838,6 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                 throw new NullReferenceException("学校信息为空！");
             }
 
-            if (data == null)
-            {
-                return ValidateResult;
-            }
             _validTip.Clear();
             TableNames.Clear();
             ValidateResult = true;
@@ -845,10 +846,15 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
             ValidateResult = true;
 
+            if (data == null)
+            {
+                return ValidateResult;
+            }
 
             RemoveNoDataTableAndGetHaveDataTableNames(data);
 
             ModelFormulaItems = _jTableFormulaManager.GetModelFormulaItemsByTableNames(TableNames);
+            FormulaIdsList = null;
 
             _validTip.Clear();
 

@@ -22,7 +22,7 @@ namespace Beldevo.Year_2020_Rep.DataAccess.DataHelper
         {
             FilePath = filePath;
             _separator = separator;
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
             _writer = new StreamWriter(filePath, false, new UTF8Encoding(false));
         }
 

@@ -156,7 +156,7 @@ namespace Beldevo.Year_2020_Rep.DataAccess.ValidTip
 
         private static string Key(params object[] values)
         {
-            return string.Concat(values);
+            return string.Join("\u0001", values);
         }
 
         private static string QuoteList(IEnumerable<string> values)

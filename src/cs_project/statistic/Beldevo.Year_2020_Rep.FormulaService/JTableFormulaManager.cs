@@ -191,8 +191,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 //判断参数类型
                                 if ((paraTypeDic.ContainsKey(singleexppopequal2.Express) && paraTypeDic[singleexppopequal2.Express] == 2) ||
                                     (paraTypeDic.ContainsKey(singleexppopequal.Express) && paraTypeDic[singleexppopequal.Express] == 2) ||
-                                    (singleexppopequal2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k=>singleexppopequal2.Express.Contains(k))) ||
-                                    (singleexppopequal.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopequal.Express.Contains(k)))
+                                    (singleexppopequal2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k=>paraTypeDic[k] == 2 && singleexppopequal2.Express.Contains(k))) ||
+                                    (singleexppopequal.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequal.Express.Contains(k)))
                                     )
                                 {
                                     tmpequal = string.Format("({0}) == ({1})", singleexppopequal2.Express, singleexppopequal.Express);
@@ -210,8 +210,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 //判断参数类型
                                 if ((paraTypeDic.ContainsKey(singleexppopequalLeftEqual2.Express) && paraTypeDic[singleexppopequalLeftEqual2.Express] == 2) ||
                                     (paraTypeDic.ContainsKey(singleexppopequalLeftEqual.Express) && paraTypeDic[singleexppopequalLeftEqual.Express] == 2) ||
-                                    (singleexppopequalLeftEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopequalLeftEqual2.Express.Contains(k))) ||
-                                    (singleexppopequalLeftEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopequalLeftEqual.Express.Contains(k)))
+                                    (singleexppopequalLeftEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalLeftEqual2.Express.Contains(k))) ||
+                                    (singleexppopequalLeftEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalLeftEqual.Express.Contains(k)))
                                     )
                                 {
                                     tmpequalLeftEqual = string.Format("({0}) <= ({1})", singleexppopequalLeftEqual2.Express, singleexppopequalLeftEqual.Express);
@@ -229,8 +229,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 //判断参数类型
                                 if ((paraTypeDic.ContainsKey(singleexppopequalRightEqual2.Express) && paraTypeDic[singleexppopequalRightEqual2.Express] == 2) ||
                                     (paraTypeDic.ContainsKey(singleexppopequalRightEqual.Express) && paraTypeDic[singleexppopequalRightEqual.Express] == 2) ||
-                                    (singleexppopequalRightEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopequalRightEqual2.Express.Contains(k))) ||
-                                    (singleexppopequalRightEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopequalRightEqual.Express.Contains(k)))
+                                    (singleexppopequalRightEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalRightEqual2.Express.Contains(k))) ||
+                                    (singleexppopequalRightEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalRightEqual.Express.Contains(k)))
                                     )
                                 {
                                     tmpequalRightEqual = string.Format("({0}) >= ({1})", singleexppopequalRightEqual2.Express, singleexppopequalRightEqual.Express);
@@ -248,8 +248,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 //判断参数类型
                                 if ((paraTypeDic.ContainsKey(singleexppopLess2.Express) && paraTypeDic[singleexppopLess2.Express] == 2) ||
                                     (paraTypeDic.ContainsKey(singleexppopLess.Express) && paraTypeDic[singleexppopLess.Express] == 2) ||
-                                    (singleexppopLess2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopLess2.Express.Contains(k))) ||
-                                    (singleexppopLess.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopLess.Express.Contains(k)))
+                                    (singleexppopLess2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopLess2.Express.Contains(k))) ||
+                                    (singleexppopLess.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopLess.Express.Contains(k)))
                                     )
                                 {
                                     tmpLess = string.Format("({0}) < ({1})", singleexppopLess2.Express, singleexppopLess.Express);
@@ -267,8 +267,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 //判断参数类型
                                 if ((paraTypeDic.ContainsKey(singleexppopMore2.Express) && paraTypeDic[singleexppopMore2.Express] == 2) ||
                                     (paraTypeDic.ContainsKey(singleexppopMore.Express) && paraTypeDic[singleexppopMore.Express] == 2) ||
-                                    (singleexppopMore2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopMore2.Express.Contains(k))) ||
-                                    (singleexppopMore.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopMore.Express.Contains(k)))
+                                    (singleexppopMore2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopMore2.Express.Contains(k))) ||
+                                    (singleexppopMore.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopMore.Express.Contains(k)))
                                     )
                                 {
                                     tmpMore = string.Format("({0}) > ({1})", singleexppopMore2.Express, singleexppopMore.Express);
@@ -286,8 +286,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 //判断参数类型
                                 if ((paraTypeDic.ContainsKey(singleexppopNotEqual2.Express) && paraTypeDic[singleexppopNotEqual2.Express] == 2) ||
                                     (paraTypeDic.ContainsKey(singleexppopNotEqual.Express) && paraTypeDic[singleexppopNotEqual.Express] == 2) ||
-                                    (singleexppopNotEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopNotEqual2.Express.Contains(k))) ||
-                                    (singleexppopNotEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => singleexppopNotEqual.Express.Contains(k)))
+                                    (singleexppopNotEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopNotEqual2.Express.Contains(k))) ||
+                                    (singleexppopNotEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopNotEqual.Express.Contains(k)))
                                     )
                                 {
                                     tmpNotEqual = string.Format("({0}) != ({1})", singleexppopNotEqual2.Express, singleexppopNotEqual.Express);
@@ -484,7 +484,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                     throw new System.Exception("编译错误: " + erroText.ToString());    
                 }
 
-                if (cr.Errors.Count > 0)
+                if (cr.Errors.HasErrors)
                 {
                     compileOk = false;
                 }
