@@ -112,7 +112,7 @@ namespace Beldevo.Year_2020_Rep.FormulaService
             {
                 jblrdbvalidtip jblrdbvalidtip = list[i];
                 #region 针对检查正常教职工的特殊处理
-                if ((_JTableSetting.XXLBDM == 412 || _JTableSetting.XXLBDM == 414 || _JTableSetting.XXLBDM == 415)
+                if ((_JTableSetting.XXLBDM == (int)XXLBType.yijiquanrizhipeigeng || _JTableSetting.XXLBDM == (int)XXLBType.guangbozhipeigeng || _JTableSetting.XXLBDM == (int)XXLBType.kongzhipeigeng)
                     && (jblrdbvalidtip.ZBDM == "j_sl_ncgz" ||
                         jblrdbvalidtip.ZBDM == "j_sl_nccz" ||
                         jblrdbvalidtip.ZBDM == "j_sl_ncxx" ||

@@ -5,6 +5,7 @@ using System.Text;
 using Beldevo.Model;
 using Beldevo.Year_2020_Rep.DataAccess;
 using Beldevo.Year_2020_Rep.Model;
+using Beldevo.Year_2020_Rep.Model.Enums;
 using System.Data;
 using Beldevo.Year_2020_Rep.JTableLibUnity.Model;
 using Beldevo.Year_2020_Rep.JTableLibUnity;
@@ -97,7 +98,7 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
         protected virtual bool AddRuleParserParams(ModelParamMapColumn mmc)
         {
             bool AddRuleParserParams = false;
-            if (mmc.ParamType == 2)
+            if (mmc.ParamType == FormulaCommenInt.ParamType2)
             {
                 switch (mmc.ParamName)
                 {
@@ -186,7 +187,7 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
 
         protected bool CanRun()
         {
-            if (this._ModelFormulaItem.SplitState == 1)
+            if (this._ModelFormulaItem.SplitState == SplitCommentInt.SplitNo)
             {
                 return true;
             }
@@ -269,8 +270,8 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
         private bool cfxxlbdmCanRun()
         {
             bool result = true;
-            Int16[] CanFilterArray = new Int16[] { 412, 414, 415 };
-            if (this._ModelFormulaItem.SplitState == 2 && CanFilterArray.Contains(this._JTableSetting.XXLBDM))
+            Int16[] CanFilterArray = new Int16[] { (short)XXLBType.yijiquanrizhipeigeng, (short)XXLBType.guangbozhipeigeng, (short)XXLBType.kongzhipeigeng };
+            if (this._ModelFormulaItem.SplitState == SplitCommentInt.SplitAuto && CanFilterArray.Contains(this._JTableSetting.XXLBDM))
             {
                 result = !(this._JTableSetting.XXLBDM == this._ModelValidtip.ZXXCFXXLB);
             }

@@ -9,9 +9,9 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
             FormulaAction fa = null;
             switch (type)
             {
-                case 1: fa = new FormulaCommenAction(); break;
-                case 2: fa = new FormulaManyAction(); break;
-                case 3: fa = new FormulaSpecialAction(); break;
+                case FormulaCommenInt.RunType1: fa = new FormulaCommenAction(); break;
+                case FormulaCommenInt.RunType2: fa = new FormulaManyAction(); break;
+                case FormulaCommenInt.RunType3: fa = new FormulaSpecialAction(); break;
                 default: fa = null; break;
             }
             return fa;

@@ -78,13 +78,13 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             foreach (ModelParamMapColumn mParamap in _Formula.ModelParamMapColumnList)
             {
                 paraTypeDic.Add(mParamap.ParamName, mParamap.ParamType);
-                if(mParamap.ParamType==2)
+                if(mParamap.ParamType == FormulaCommenInt.ParamType2)
                 {
                     sb.AppendFormat("string {0}, ", mParamap.ParamName);
                     isParamaters = true;
                 }
 
-                if (mParamap.ParamType == 1)
+                if (mParamap.ParamType == FormulaCommenInt.ParamType1)
                 {
                     sb.AppendFormat("{1} {0}, ", mParamap.ParamName, dateTypeStr);
                     isParamaters = true;
@@ -189,10 +189,10 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 SingleExpress singleexppopequal2 = st.Pop();
                                 string tmpequal = string.Empty;
                                 //判断参数类型
-                                if ((paraTypeDic.ContainsKey(singleexppopequal2.Express) && paraTypeDic[singleexppopequal2.Express] == 2) ||
-                                    (paraTypeDic.ContainsKey(singleexppopequal.Express) && paraTypeDic[singleexppopequal.Express] == 2) ||
-                                    (singleexppopequal2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k=>paraTypeDic[k] == 2 && singleexppopequal2.Express.Contains(k))) ||
-                                    (singleexppopequal.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequal.Express.Contains(k)))
+                                if ((paraTypeDic.ContainsKey(singleexppopequal2.Express) && paraTypeDic[singleexppopequal2.Express] == FormulaCommenInt.ParamType2) ||
+                                    (paraTypeDic.ContainsKey(singleexppopequal.Express) && paraTypeDic[singleexppopequal.Express] == FormulaCommenInt.ParamType2) ||
+                                    (singleexppopequal2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k=>paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopequal2.Express.Contains(k))) ||
+                                    (singleexppopequal.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopequal.Express.Contains(k)))
                                     )
                                 {
                                     tmpequal = string.Format("({0}) == ({1})", singleexppopequal2.Express, singleexppopequal.Express);
@@ -208,10 +208,10 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 SingleExpress singleexppopequalLeftEqual2 = st.Pop();
                                 string tmpequalLeftEqual = string.Empty;
                                 //判断参数类型
-                                if ((paraTypeDic.ContainsKey(singleexppopequalLeftEqual2.Express) && paraTypeDic[singleexppopequalLeftEqual2.Express] == 2) ||
-                                    (paraTypeDic.ContainsKey(singleexppopequalLeftEqual.Express) && paraTypeDic[singleexppopequalLeftEqual.Express] == 2) ||
-                                    (singleexppopequalLeftEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalLeftEqual2.Express.Contains(k))) ||
-                                    (singleexppopequalLeftEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalLeftEqual.Express.Contains(k)))
+                                if ((paraTypeDic.ContainsKey(singleexppopequalLeftEqual2.Express) && paraTypeDic[singleexppopequalLeftEqual2.Express] == FormulaCommenInt.ParamType2) ||
+                                    (paraTypeDic.ContainsKey(singleexppopequalLeftEqual.Express) && paraTypeDic[singleexppopequalLeftEqual.Express] == FormulaCommenInt.ParamType2) ||
+                                    (singleexppopequalLeftEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopequalLeftEqual2.Express.Contains(k))) ||
+                                    (singleexppopequalLeftEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopequalLeftEqual.Express.Contains(k)))
                                     )
                                 {
                                     tmpequalLeftEqual = string.Format("({0}) <= ({1})", singleexppopequalLeftEqual2.Express, singleexppopequalLeftEqual.Express);
@@ -227,10 +227,10 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 SingleExpress singleexppopequalRightEqual2 = st.Pop();
                                 string tmpequalRightEqual = string.Empty;
                                 //判断参数类型
-                                if ((paraTypeDic.ContainsKey(singleexppopequalRightEqual2.Express) && paraTypeDic[singleexppopequalRightEqual2.Express] == 2) ||
-                                    (paraTypeDic.ContainsKey(singleexppopequalRightEqual.Express) && paraTypeDic[singleexppopequalRightEqual.Express] == 2) ||
-                                    (singleexppopequalRightEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalRightEqual2.Express.Contains(k))) ||
-                                    (singleexppopequalRightEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopequalRightEqual.Express.Contains(k)))
+                                if ((paraTypeDic.ContainsKey(singleexppopequalRightEqual2.Express) && paraTypeDic[singleexppopequalRightEqual2.Express] == FormulaCommenInt.ParamType2) ||
+                                    (paraTypeDic.ContainsKey(singleexppopequalRightEqual.Express) && paraTypeDic[singleexppopequalRightEqual.Express] == FormulaCommenInt.ParamType2) ||
+                                    (singleexppopequalRightEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopequalRightEqual2.Express.Contains(k))) ||
+                                    (singleexppopequalRightEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopequalRightEqual.Express.Contains(k)))
                                     )
                                 {
                                     tmpequalRightEqual = string.Format("({0}) >= ({1})", singleexppopequalRightEqual2.Express, singleexppopequalRightEqual.Express);
@@ -246,10 +246,10 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 SingleExpress singleexppopLess2 = st.Pop();
                                 string tmpLess = string.Empty;
                                 //判断参数类型
-                                if ((paraTypeDic.ContainsKey(singleexppopLess2.Express) && paraTypeDic[singleexppopLess2.Express] == 2) ||
-                                    (paraTypeDic.ContainsKey(singleexppopLess.Express) && paraTypeDic[singleexppopLess.Express] == 2) ||
-                                    (singleexppopLess2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopLess2.Express.Contains(k))) ||
-                                    (singleexppopLess.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopLess.Express.Contains(k)))
+                                if ((paraTypeDic.ContainsKey(singleexppopLess2.Express) && paraTypeDic[singleexppopLess2.Express] == FormulaCommenInt.ParamType2) ||
+                                    (paraTypeDic.ContainsKey(singleexppopLess.Express) && paraTypeDic[singleexppopLess.Express] == FormulaCommenInt.ParamType2) ||
+                                    (singleexppopLess2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopLess2.Express.Contains(k))) ||
+                                    (singleexppopLess.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopLess.Express.Contains(k)))
                                     )
                                 {
                                     tmpLess = string.Format("({0}) < ({1})", singleexppopLess2.Express, singleexppopLess.Express);
@@ -265,10 +265,10 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 SingleExpress singleexppopMore2 = st.Pop();
                                 string tmpMore = string.Empty;
                                 //判断参数类型
-                                if ((paraTypeDic.ContainsKey(singleexppopMore2.Express) && paraTypeDic[singleexppopMore2.Express] == 2) ||
-                                    (paraTypeDic.ContainsKey(singleexppopMore.Express) && paraTypeDic[singleexppopMore.Express] == 2) ||
-                                    (singleexppopMore2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopMore2.Express.Contains(k))) ||
-                                    (singleexppopMore.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopMore.Express.Contains(k)))
+                                if ((paraTypeDic.ContainsKey(singleexppopMore2.Express) && paraTypeDic[singleexppopMore2.Express] == FormulaCommenInt.ParamType2) ||
+                                    (paraTypeDic.ContainsKey(singleexppopMore.Express) && paraTypeDic[singleexppopMore.Express] == FormulaCommenInt.ParamType2) ||
+                                    (singleexppopMore2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopMore2.Express.Contains(k))) ||
+                                    (singleexppopMore.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopMore.Express.Contains(k)))
                                     )
                                 {
                                     tmpMore = string.Format("({0}) > ({1})", singleexppopMore2.Express, singleexppopMore.Express);
@@ -284,10 +284,10 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                                 SingleExpress singleexppopNotEqual2 = st.Pop();
                                 string tmpNotEqual = string.Empty;
                                 //判断参数类型
-                                if ((paraTypeDic.ContainsKey(singleexppopNotEqual2.Express) && paraTypeDic[singleexppopNotEqual2.Express] == 2) ||
-                                    (paraTypeDic.ContainsKey(singleexppopNotEqual.Express) && paraTypeDic[singleexppopNotEqual.Express] == 2) ||
-                                    (singleexppopNotEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopNotEqual2.Express.Contains(k))) ||
-                                    (singleexppopNotEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == 2 && singleexppopNotEqual.Express.Contains(k)))
+                                if ((paraTypeDic.ContainsKey(singleexppopNotEqual2.Express) && paraTypeDic[singleexppopNotEqual2.Express] == FormulaCommenInt.ParamType2) ||
+                                    (paraTypeDic.ContainsKey(singleexppopNotEqual.Express) && paraTypeDic[singleexppopNotEqual.Express] == FormulaCommenInt.ParamType2) ||
+                                    (singleexppopNotEqual2.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopNotEqual2.Express.Contains(k))) ||
+                                    (singleexppopNotEqual.Expresssign == ExpressSign.Param && paraTypeDic.Keys.Any(k => paraTypeDic[k] == FormulaCommenInt.ParamType2 && singleexppopNotEqual.Express.Contains(k)))
                                     )
                                 {
                                     tmpNotEqual = string.Format("({0}) != ({1})", singleexppopNotEqual2.Express, singleexppopNotEqual.Express);
@@ -353,11 +353,11 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             List<object> Paramaters = new List<object>(); 
             foreach(ModelParamMapColumn ParamMap in _Formula.ModelParamMapColumnList)
             {
-                if(ParamMap.ParamType==2)
+                if(ParamMap.ParamType == FormulaCommenInt.ParamType2)
                 {
                     Paramaters.Add(ParDic[ParamMap.ParamName]);
                 }
-                if (ParamMap.ParamType == 1)
+                if (ParamMap.ParamType == FormulaCommenInt.ParamType1)
                 {
                     double number = 0d;
                     double.TryParse(ParDic[ParamMap.ParamName],out number);

@@ -17,8 +17,8 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
         /// <returns></returns>
         public static string GetCellName(ModelJTableMapping mapping, ModelJTableMappingItem cell)
         {
-            string str0 =cell.OrgPosition[0]>=10?cell.OrgPosition[0].ToString():Start_0+ cell.OrgPosition[0].ToString() ;
-            string str1 = cell.OrgPosition[1] >= 10 ? cell.OrgPosition[1].ToString() : Start_0 + cell.OrgPosition[1].ToString(); 
+            string str0 =cell.OrgPosition[FormulaCommenInt.RowIndex]>=10?cell.OrgPosition[FormulaCommenInt.RowIndex].ToString():Start_0+ cell.OrgPosition[FormulaCommenInt.RowIndex].ToString() ;
+            string str1 = cell.OrgPosition[FormulaCommenInt.ColumIndex] >= 10 ? cell.OrgPosition[FormulaCommenInt.ColumIndex].ToString() : Start_0 + cell.OrgPosition[FormulaCommenInt.ColumIndex].ToString(); 
 
             var name = string.Format(FormulaCommentString.CellNameFormat, mapping.DataTableName, str0, str1);
 
@@ -27,7 +27,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
 
         public static string GetCellRowNameWithAll(ModelJTableMapping mapping, ModelJTableMappingItem cell)
         {
-            string str0 = cell.OrgPosition[0] >= 10 ? cell.OrgPosition[0].ToString() : Start_0 + cell.OrgPosition[0].ToString();
+            string str0 = cell.OrgPosition[FormulaCommenInt.RowIndex] >= 10 ? cell.OrgPosition[FormulaCommenInt.RowIndex].ToString() : Start_0 + cell.OrgPosition[FormulaCommenInt.RowIndex].ToString();
 
             var name = string.Format(FormulaCommentString.CellNameFormat, mapping.DataTableName, str0, FormulaCommentString.All);
 
@@ -36,7 +36,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
 
         public static string GetCellColumnNameWithAll(ModelJTableMapping mapping, ModelJTableMappingItem cell)
         {
-           string str1 = cell.OrgPosition[1] >= 10 ? cell.OrgPosition[1].ToString() : Start_0 + cell.OrgPosition[1].ToString(); 
+           string str1 = cell.OrgPosition[FormulaCommenInt.ColumIndex] >= 10 ? cell.OrgPosition[FormulaCommenInt.ColumIndex].ToString() : Start_0 + cell.OrgPosition[FormulaCommenInt.ColumIndex].ToString(); 
 
             var name = string.Format(FormulaCommentString.CellNameFormat, mapping.DataTableName,  FormulaCommentString.All, str1);
 
@@ -171,7 +171,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
                 msg = string.Format("{0}参数中找不到单元格{1}，{2}", cellname, cellColumn, cellRow);
                 return msg;
             }
-            var cells = map.Items.Where(c => c.OrgPosition != null && c.OrgPosition.Length == 2 && c.OrgPosition[0] == cellRowValue && c.OrgPosition[1] == cellColumnValue);
+            var cells = map.Items.Where(c => c.OrgPosition != null && c.OrgPosition.Length == 2 && c.OrgPosition[FormulaCommenInt.RowIndex] == cellRowValue && c.OrgPosition[FormulaCommenInt.ColumIndex] == cellColumnValue);
             if (cells.Count() == 0)
             {
                 msg = string.Format("{0}参数中找不到单元格{1}，{2}", cellname, cellColumn, cellRow);

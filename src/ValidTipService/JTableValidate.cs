@@ -153,7 +153,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                     foreach (var ds in dataSetList)
                     {
 
-                        if (item.RunType == 3)
+                        if (item.RunType == FormulaCommenInt.RunType3)
                         {
                             short gjcf = 0;
                             if (item.HasJTableGjcf)
@@ -913,7 +913,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                         foreach (var dictionary in dictionaryList)
                         {
 
-                            if (item.RunType == 3)
+                            if (item.RunType == FormulaCommenInt.RunType3)
                             {
                                 short gjcf = 0;
                                 if (item.HasJTableGjcf)

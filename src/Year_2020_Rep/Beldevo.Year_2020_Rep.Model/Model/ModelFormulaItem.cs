@@ -296,7 +296,7 @@ namespace Beldevo.Model
             List<ModelParamMapColumn> remove = new List<ModelParamMapColumn>();
             foreach (var item in temp)
             {
-                if (item.ParamType == 3)
+                if (item.ParamType == FormulaCommenInt.ParamType3)
                 {
                     remove.Add(item);
                 }
