@@ -134,38 +134,38 @@ namespace Beldevo.Year_2020_Rep.FormulaService
                 double ChaJianShu = currentTableValue - lastTableValue;
 
                 var jblrdbvalidtipDAL = DALResolver.Instance.Resolve<Ijblrdbvalidtip>();
-                jblrdbvalidtip regex = new jblrdbvalidtip();
-                regex.DQDM = _JTableSetting.DQDM;
-                regex.DWDM = _JTableSetting.DWDM;
-                regex.JBDM = jblrdbvalidtip.JBDM;
-                regex.ZBDM = jblrdbvalidtip.ZBDM;
-                regex.ZBMC = jblrdbvalidtip.ZBMC;
+                jblrdbvalidtip newTip = new jblrdbvalidtip();
+                newTip.DQDM = _JTableSetting.DQDM;
+                newTip.DWDM = _JTableSetting.DWDM;
+                newTip.JBDM = jblrdbvalidtip.JBDM;
+                newTip.ZBDM = jblrdbvalidtip.ZBDM;
+                newTip.ZBMC = jblrdbvalidtip.ZBMC;
                 //计算差拒的倍数
                 double ratio = (lastTableValue == 0) ? 0 : ChaJianShu / lastTableValue;
                 if (ChaJianShu != 0 && (lastTableValue == 0 || ratio >= jblrdbvalidtip.Maxvalue || ratio <= jblrdbvalidtip.Minvalue))
                 {
-                    regex.CurrentValue = currentTableValue;
-                    regex.LastValue = lastTableValue;
-                    regex.ZengJian = (long)Math.Round(ratio * 10000, MidpointRounding.AwayFromZero);
+                    newTip.CurrentValue = currentTableValue;
+                    newTip.LastValue = lastTableValue;
+                    newTip.ZengJian = (long)Math.Round(ratio * 10000, MidpointRounding.AwayFromZero);
                     if (lastTableValue != 0)
                     {
-                        regex.ChangeType = ratio > 0 ? 1 : 2;
+                        newTip.ChangeType = ratio > 0 ? 1 : 2;
                     }
                     else
                     {
-                        regex.ChangeType = 1;
+                        newTip.ChangeType = 1;
                     }
-                    regex.State = 0;
-                    _jblrdbvalidtip.Add(regex);
+                    newTip.State = 0;
+                    _jblrdbvalidtip.Add(newTip);
 
                     //当前数据库中是否有数据记录
-                    jblrdbvalidtip model = jblrdbvalidtipDAL.GetModel(regex.DWDM,
-                                                                       regex.DQDM,
-                                                                       regex.JBDM,
-                                                                       regex.ZBDM);
+                    jblrdbvalidtip model = jblrdbvalidtipDAL.GetModel(newTip.DWDM,
+                                                                       newTip.DQDM,
+                                                                       newTip.JBDM,
+                                                                       newTip.ZBDM);
                     if (model == null)
                     {
-                        jblrdbvalidtipDAL.Add(regex);
+                        jblrdbvalidtipDAL.Add(newTip);
                         if (CheckThrough)
                         {
                             CheckThrough = false;
@@ -173,24 +173,24 @@ namespace Beldevo.Year_2020_Rep.FormulaService
                     }
                     else
                     {
-                        jblrdbvalidtipDAL.Delete(regex.DWDM, regex.DQDM, regex.JBDM, regex.ZBDM);
+                        jblrdbvalidtipDAL.Delete(newTip.DWDM, newTip.DQDM, newTip.JBDM, newTip.ZBDM);
 
                         //如果数据库中的增减变更类型和最新产生的类型相等，保留原先记录的变更原因和异常说明
-                        if (model.ChangeType == regex.ChangeType)
+                        if (model.ChangeType == newTip.ChangeType)
                         {
-                            regex.ChangeReason = model.ChangeReason;
-                            regex.ChangeExplain = model.ChangeExplain;
-                            regex.State = model.State;
-                            if (model.CurrentValue != regex.CurrentValue)
+                            newTip.ChangeReason = model.ChangeReason;
+                            newTip.ChangeExplain = model.ChangeExplain;
+                            newTip.State = model.State;
+                            if (model.CurrentValue != newTip.CurrentValue)
                             {
-                                regex.State = 1;
+                                newTip.State = 1;
                             }
                         }
 
-                        jblrdbvalidtipDAL.Add(regex);
+                        jblrdbvalidtipDAL.Add(newTip);
                         if (CheckThrough)
                         {
-                            if (string.IsNullOrEmpty(regex.ChangeReason) || regex.State != 0)
+                            if (string.IsNullOrEmpty(newTip.ChangeReason) || newTip.State != 0)
                             {
                                 CheckThrough = false;
                             }
@@ -199,10 +199,10 @@ namespace Beldevo.Year_2020_Rep.FormulaService
                 }
                 else
                 {
-                    jblrdbvalidtipDAL.Delete(regex.DWDM,
-                        regex.DQDM,
-                        regex.JBDM,
-                        regex.ZBDM);
+                    jblrdbvalidtipDAL.Delete(newTip.DWDM,
+                        newTip.DQDM,
+                        newTip.JBDM,
+                        newTip.ZBDM);
                 }
             }
 

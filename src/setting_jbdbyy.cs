@@ -34,23 +34,23 @@ namespace Beldevo.Year_2020_Rep.FormulaService
             [System.Diagnostics.DebuggerHidden]
             get
             {
-                string sqlFilePath = null;
+                string filePath = null;
                 string dqdm = UserContext.Instance.Account.DQDM;
                 if (dqdm.Length == 9)
                 {
-                    sqlFilePath = Path.Combine(path, dqdm + ".xlsx");
-                    if (!File.Exists(sqlFilePath))
+                    filePath = Path.Combine(path, dqdm + ".xlsx");
+                    if (!File.Exists(filePath))
                     {
-                        sqlFilePath = Path.Combine(path, dqdm.Remove(6) + ".xlsx");
-                        if (!File.Exists(sqlFilePath))
+                        filePath = Path.Combine(path, dqdm.Remove(6) + ".xlsx");
+                        if (!File.Exists(filePath))
                         {
-                            sqlFilePath = Path.Combine(path, dqdm.Remove(4) + ".xlsx");
-                            if (!File.Exists(sqlFilePath))
+                            filePath = Path.Combine(path, dqdm.Remove(4) + ".xlsx");
+                            if (!File.Exists(filePath))
                             {
-                                sqlFilePath = Path.Combine(path, dqdm.Remove(2) + ".xlsx");
-                                if (!File.Exists(sqlFilePath))
+                                filePath = Path.Combine(path, dqdm.Remove(2) + ".xlsx");
+                                if (!File.Exists(filePath))
                                 {
-                                    sqlFilePath = pathQuanGuo;
+                                    filePath = pathQuanGuo;
                                 }
                             }
                         }
@@ -58,45 +58,45 @@ namespace Beldevo.Year_2020_Rep.FormulaService
                 }
                 else if (dqdm.Length == 6)
                 {
-                    sqlFilePath = Path.Combine(path, dqdm + ".xlsx");
-                    if (!File.Exists(sqlFilePath))
+                    filePath = Path.Combine(path, dqdm + ".xlsx");
+                    if (!File.Exists(filePath))
                     {
-                        sqlFilePath = Path.Combine(path, dqdm.Remove(4) + ".xlsx");
-                        if (!File.Exists(sqlFilePath))
+                        filePath = Path.Combine(path, dqdm.Remove(4) + ".xlsx");
+                        if (!File.Exists(filePath))
                         {
-                            sqlFilePath = Path.Combine(path, dqdm.Remove(2) + ".xlsx");
-                            if (!File.Exists(sqlFilePath))
+                            filePath = Path.Combine(path, dqdm.Remove(2) + ".xlsx");
+                            if (!File.Exists(filePath))
                             {
-                                sqlFilePath = pathQuanGuo;
+                                filePath = pathQuanGuo;
                             }
                         }
                     }
                 }
                 else if (dqdm.Length == 4)
                 {
-                    sqlFilePath = Path.Combine(path, dqdm + ".xlsx");
-                    if (!File.Exists(sqlFilePath))
+                    filePath = Path.Combine(path, dqdm + ".xlsx");
+                    if (!File.Exists(filePath))
                     {
-                        sqlFilePath = Path.Combine(path, dqdm.Remove(2) + ".xlsx");
-                        if (!File.Exists(sqlFilePath))
+                        filePath = Path.Combine(path, dqdm.Remove(2) + ".xlsx");
+                        if (!File.Exists(filePath))
                         {
-                            sqlFilePath = pathQuanGuo;
+                            filePath = pathQuanGuo;
                         }
                     }
                 }
                 else if (dqdm.Length == 2)
                 {
-                    sqlFilePath = Path.Combine(path, dqdm + ".xlsx");
-                    if (!File.Exists(sqlFilePath))
+                    filePath = Path.Combine(path, dqdm + ".xlsx");
+                    if (!File.Exists(filePath))
                     {
-                        sqlFilePath = pathQuanGuo;
+                        filePath = pathQuanGuo;
                     }
                 }
                 else
                 {
-                    sqlFilePath = pathQuanGuo;
+                    filePath = pathQuanGuo;
                 }
-                return sqlFilePath;
+                return filePath;
             }
         }
 

@@ -66,7 +66,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
 
         public string GetCSFromExpression(Expression exp, ModelFormulaItem _Formula)
         {
-            string dateTypeStr = "double";
+            string dataTypeStr = "double";
 
             string result = string.Empty;
             //这里是为了方便添加默认任何类型
@@ -86,7 +86,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
 
                 if (mParamap.ParamType == FormulaCommenInt.ParamType1)
                 {
-                    sb.AppendFormat("{1} {0}, ", mParamap.ParamName, dateTypeStr);
+                    sb.AppendFormat("{1} {0}, ", mParamap.ParamName, dataTypeStr);
                     isParamaters = true;
                 }
             }

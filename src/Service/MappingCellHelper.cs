@@ -108,30 +108,30 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             if (str0 == FormulaCommentString.All)
             {
                 index = 0;
-                msg = MutiCell(cellname, msg, str1, firstmap, mapnew, index);
+                msg = MultiCell(cellname, msg, str1, firstmap, mapnew, index);
                 index = 1;
             }
             else if (str0 == FormulaCommentString.Sourcelsgxdm)
             {
                 index = 0;
-                msg = SingCell(FormulaCommentString.Sourcelsgxdm, msg, firstmap, mapnew);
+                msg = SingleCell(FormulaCommentString.Sourcelsgxdm, msg, firstmap, mapnew);
                 index = 1;
             }
             else if (str0 == FormulaCommentString.Sourcedqdm)
             {
                 index = 0;
-                msg = SingCell(FormulaCommentString.Sourcedqdm, msg, firstmap, mapnew);
+                msg = SingleCell(FormulaCommentString.Sourcedqdm, msg, firstmap, mapnew);
                 index = 1;
             }
             else if( str1 == FormulaCommentString.All)
             {
                 index = 1;
-                msg = MutiCell(cellname, msg, str0, firstmap, mapnew, index);
+                msg = MultiCell(cellname, msg, str0, firstmap, mapnew, index);
                 index = 0;
             }
             else
             {
-                msg = SingCell(cellname, msg, str0, str1, firstmap, mapnew);
+                msg = SingleCell(cellname, msg, str0, str1, firstmap, mapnew);
             }
             if (msg != null)
             {
@@ -141,7 +141,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             return mapnew;
         }
 
-        private static string MutiCell(string cellname, string msg, string cellColumnOrRow, ModelJTableMapping map, ModelJTableMapping mapnew, int index)
+        private static string MultiCell(string cellname, string msg, string cellColumnOrRow, ModelJTableMapping map, ModelJTableMapping mapnew, int index)
         {
             int cellColumnValue = 0;
             if (!int.TryParse(cellColumnOrRow, out cellColumnValue))
@@ -162,7 +162,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             return msg;
         }
 
-        private static string SingCell(string cellname, string msg, string cellColumn, string cellRow, ModelJTableMapping map, ModelJTableMapping mapnew)
+        private static string SingleCell(string cellname, string msg, string cellColumn, string cellRow, ModelJTableMapping map, ModelJTableMapping mapnew)
         {
             int cellColumnValue = 0;
             int cellRowValue = 0;
@@ -183,7 +183,7 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             return msg;
         }
 
-        private static string SingCell(string cellname, string msg, ModelJTableMapping map, ModelJTableMapping mapnew)
+        private static string SingleCell(string cellname, string msg, ModelJTableMapping map, ModelJTableMapping mapnew)
         {
             var cells = map.Items.Where(c => c.DataColumnName == cellname);
             if (cells.Count() == 0)

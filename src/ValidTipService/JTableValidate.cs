@@ -30,7 +30,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
     {
         private static log4net.ILog Loger = log4net.LogManager.GetLogger("JTableValidate");
 
-        private static object obj = new object();
+        private static readonly object _padlock = new object();
 
         private Dictionary<string, string> _gjcfTableDic; 
         private JTableFormulaManagerBase _jTableFormulaManager;
@@ -158,14 +158,14 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                             short gjcf = 0;
                             if (item.HasJTableGjcf)
                             {
-                                DataTable fjcfTable = ds.Tables[item.JTableGjcfName];
+                                DataTable gjcfTable = ds.Tables[item.JTableGjcfName];
 
-                                if (fjcfTable == null || fjcfTable.Rows.Count == 0)
+                                if (gjcfTable == null || gjcfTable.Rows.Count == 0)
                                 {
                                     continue;
                                 }
 
-                                gjcf = fjcfTable.Achieve<short>(0, "gjcf");
+                                gjcf = gjcfTable.Achieve<short>(0, "gjcf");
                             }
                            
 
@@ -226,38 +226,38 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         void gjcfTableValidate(int split, ModelFormulaItem Mitem, DataSet ds, string tablename)
         {
             DataTable dt = ds.Tables[tablename];
-            DataTable dtCjcf = ds.Tables[_gjcfTableDic[tablename]];
+            DataTable dtGjcf = ds.Tables[_gjcfTableDic[tablename]];
 
             ds.Tables.Remove(dt);
-            ds.Tables.Remove(dtCjcf);
+            ds.Tables.Remove(dtGjcf);
 
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataTable newDt = dt.Clone();
-                DataTable newDtCjcf = dtCjcf.Clone();
+                DataTable newDtGjcf = dtGjcf.Clone();
 
                 newDt.ImportRow(dt.Rows[i]);
-                short gjcFValue = dt.Achieve<short>(i, "gjcf");
-                for (int j = 0; j < dtCjcf.Rows.Count; j++)
+                short rowGjcf = dt.Achieve<short>(i, "gjcf");
+                for (int j = 0; j < dtGjcf.Rows.Count; j++)
                 {
-                    short gjcfValue = dtCjcf.Achieve<short>(j, "gjcf");
+                    short gjcfValue = dtGjcf.Achieve<short>(j, "gjcf");
 
-                    if (gjcfValue == gjcFValue)
+                    if (gjcfValue == rowGjcf)
                     {
-                        newDtCjcf.ImportRow(dtCjcf.Rows[j]);
+                        newDtGjcf.ImportRow(dtGjcf.Rows[j]);
                         break;
                     }
                 }
 
                 ds.Tables.Add(newDt);
-                ds.Tables.Add(newDtCjcf);
-                ValidateFormula(tableSetting, split, Mitem, ds, gjcFValue);
+                ds.Tables.Add(newDtGjcf);
+                ValidateFormula(tableSetting, split, Mitem, ds, rowGjcf);
                 ds.Tables.Remove(newDt);
-                ds.Tables.Remove(newDtCjcf);
+                ds.Tables.Remove(newDtGjcf);
             }
 
             ds.Tables.Add(dt);
-            ds.Tables.Add(dtCjcf);
+            ds.Tables.Add(dtGjcf);
 
         }
 
@@ -270,10 +270,10 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                 FormulaAction formulaAction = FormulaActionFactory.CreateFormulaAction(Mitem.RunType);
 
                 formulaAction.InitialDate(ds, tableSetting, Mitem, split);
-                ModelValidtip valliTip = formulaAction.Validate();
-                valliTip.GJCF = gjcf;
-                _validTip.Add(valliTip);
-                if (!valliTip.Check)
+                ModelValidtip validTip = formulaAction.Validate();
+                validTip.GJCF = gjcf;
+                _validTip.Add(validTip);
+                if (!validTip.Check)
                 {
                     ValidateResult = false;
                 }
@@ -479,7 +479,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                 }
             }
 
-            lock (obj)
+            lock (_padlock)
             {
                 FileDataWriter.WriteAuto(table);
 
@@ -607,11 +607,11 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
         public static void Initial()
         {
-            string desktopDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            string appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             string folder = "Beldevo";
             string fileName = "{0}.csv";
             Guid id = Guid.NewGuid();
-            string tempFile = Path.Combine(desktopDir, folder, string.Format(fileName, id.ToString()));
+            string tempFile = Path.Combine(appDataDir, folder, string.Format(fileName, id.ToString()));
 
             FileDataWriter = new FileDataWriter(tempFile, "\t");
 
@@ -802,7 +802,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                     item.XXLBDM = tableSetting.XXLBDM;
                 }
 
-                result = IDALValidTip.InsertModelValidtipListFromDbTipContentTempCheck(_validTip, Beldevo.Year_2020_Rep.FormulaService.FormulaService.ValidateTempCheckDatas.Instance.ModelModelValidtipList, obj);
+                result = IDALValidTip.InsertModelValidtipListFromDbTipContentTempCheck(_validTip, Beldevo.Year_2020_Rep.FormulaService.FormulaService.ValidateTempCheckDatas.Instance.ModelModelValidtipList, _padlock);
             }
 
             return result;
@@ -918,14 +918,14 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
                                 short gjcf = 0;
                                 if (item.HasJTableGjcf)
                                 {
-                                    var fjcfTable = dictionary[item.JTableGjcfName];
+                                    var gjcfTable = dictionary[item.JTableGjcfName];
 
-                                    if (fjcfTable == null || fjcfTable.Count == 0)
+                                    if (gjcfTable == null || gjcfTable.Count == 0)
                                     {
                                         continue;
                                     }
 
-                                    gjcf = Convert.ToInt16(fjcfTable[0]["gjcf"]);
+                                    gjcf = Convert.ToInt16(gjcfTable[0]["gjcf"]);
                                 }
 
 
@@ -966,7 +966,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         {
             List<DataRow> rows = data[tablename];
 
-            List<DataRow> rowsCjcf = data[_gjcfTableDic[tablename]];
+            List<DataRow> rowsGjcf = data[_gjcfTableDic[tablename]];
 
 
 
@@ -974,29 +974,29 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
             {
                 var newRows = new List<DataRow>();
 
-                var newRowsCfjcf = new List<DataRow>();
+                var newRowsGjcf = new List<DataRow>();
 
                 newRows.Add(rows[i]);
-                short gjcFValue = Convert.ToInt16(rows[i]["gjcf"]);
+                short rowGjcf = Convert.ToInt16(rows[i]["gjcf"]);
 
-                for (int j = 0; j < rowsCjcf.Count; j++)
+                for (int j = 0; j < rowsGjcf.Count; j++)
                 {
-                    short gjcfValue = Convert.ToInt16(rowsCjcf[j]["gjcf"]);
+                    short gjcfValue = Convert.ToInt16(rowsGjcf[j]["gjcf"]);
 
-                    if (gjcfValue == gjcFValue)
+                    if (gjcfValue == rowGjcf)
                     {
-                        newRowsCfjcf.Add(rowsCjcf[j]);
+                        newRowsGjcf.Add(rowsGjcf[j]);
                         break;
                     }
                 }
 
                 data[tablename] = newRows;
-                data[_gjcfTableDic[tablename]] = newRowsCfjcf;
-                ValidateFormula(tableSetting, split, Mitem, data, gjcFValue);
+                data[_gjcfTableDic[tablename]] = newRowsGjcf;
+                ValidateFormula(tableSetting, split, Mitem, data, rowGjcf);
             }
 
             data[tablename] = rows;
-            data[_gjcfTableDic[tablename]] = rowsCjcf;
+            data[_gjcfTableDic[tablename]] = rowsGjcf;
 
         }
 
@@ -1010,10 +1010,10 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
                 formulaAction.InitialDate(ds, tableSetting, Mitem, split);
 
-                ModelValidtip valliTip = formulaAction.ValidateByDictionary();
-                valliTip.GJCF = gjcf;
-                _validTip.Add(valliTip);
-                if (!valliTip.Check)
+                ModelValidtip validTip = formulaAction.ValidateByDictionary();
+                validTip.GJCF = gjcf;
+                _validTip.Add(validTip);
+                if (!validTip.Check)
                 {
                     Mitem.NotPassCount++;
                     ValidateResult = false;
