@@ -34,7 +34,6 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
                 }
 
                 {
-                    DateTime dt1 = System.DateTime.Now;
                     object result = "False";
                     try
                     {
@@ -65,7 +64,6 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
         {
             string result = string.Empty;
             CsParams.Clear();
-            StringBuilder obj = new StringBuilder();
             foreach (ModelParamMapColumn paramMap in _ModelFormulaItem.ModelParamMapColumnList)
             {
                 if (AddRuleParserParams(paramMap) == false)
@@ -120,7 +118,6 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
                 }
 
                 {
-                    DateTime dt1 = System.DateTime.Now;
                     object result = "False";
                     try
                     {
@@ -151,7 +148,6 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
         {
             string result = string.Empty;
             CsParams.Clear();
-            StringBuilder obj = new StringBuilder();
             foreach (ModelParamMapColumn paramMap in _ModelFormulaItem.ModelParamMapColumnList)
             {
                 if (AddRuleParserParams(paramMap) == false)

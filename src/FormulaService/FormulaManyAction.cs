@@ -21,7 +21,6 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
         {
             try
             {
-                List<ModelValidtip> modelvalidtiplist = new List<ModelValidtip>();
                 StringBuilder CELLFields = new StringBuilder();
                 //获取字符最多的长度
                 int maxLength = 0;
@@ -94,7 +93,6 @@ namespace Beldevo.Year_2020_Rep.Formula.FormulaService
         {
             try
             {
-                List<ModelValidtip> modelvalidtiplist = new List<ModelValidtip>();
                 StringBuilder CELLFields = new StringBuilder();
                 //获取字符最多的长度
                 int maxLength = 0;

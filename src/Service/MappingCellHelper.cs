@@ -135,7 +135,6 @@ namespace Beldevo.Year_2020_Rep.Formula.Service
             }
             if (msg != null)
             {
-                mapnew = null;
                 return null;
             }
             return mapnew;

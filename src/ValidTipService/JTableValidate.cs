@@ -294,8 +294,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
             for (int i = 0; i < dataSet.Tables.Count; i++)
             {
-                DataTable ctable = new DataTable();
-                ctable = dataSet.Tables[i].Clone();
+                DataTable ctable = dataSet.Tables[i].Clone();
                 ctable.TableName = dataSet.Tables[i].TableName;
 
                 //过滤出符合此次学校的数据
@@ -501,9 +500,8 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         {
             try
             {
-                bool result = true;
                 Validate(dataSet, tableSetting, split);
-                result = SaveModelValidtipList();
+                bool result = SaveModelValidtipList();
                 Deletjblrdbvalidtip();
                 return result;
             }
@@ -518,9 +516,8 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         {
             try
             {
-                bool result = true;
                 Validate(dataSet, tableSetting, split);
-                result = SaveValidtips(validType, ref sql);
+                bool result = SaveValidtips(validType, ref sql);
                 Deletjblrdbvalidtip();
                 return result;
             }
@@ -566,14 +563,11 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
          
             try
             {
-                bool result = true;
                 Validate(dataSet, tableSetting, split);
-                result = SaveModelValidtipList();
+                bool result = SaveModelValidtipList();
 
 
-                bool result2 = true;
-
-                result2 = ValidateAndSavejblrdbvalidtipList(dataSet,lastYeardataSet, tableSetting,split);
+                bool result2 = ValidateAndSavejblrdbvalidtipList(dataSet,lastYeardataSet, tableSetting,split);
 
                 return result && result2;
             }
@@ -588,13 +582,10 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
             try
             {
-                bool result = true;
                 Validate(dataSet, tableSetting, split);
-                result = SaveValidtips(validType, ref sql);
+                bool result = SaveValidtips(validType, ref sql);
 
-                bool result2 = true;
-
-                result2 = ValidateAndSavejblrdbvalidtipList(dataSet, lastYeardataSet,tableSetting, split);
+                bool result2 = ValidateAndSavejblrdbvalidtipList(dataSet, lastYeardataSet,tableSetting, split);
 
                 return result && result2;
             }
@@ -647,8 +638,7 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
 
 
-            IDALValidTip dal;
-            dal = DALResolver.Instance.Resolve<IDALValidTip>();
+            IDALValidTip dal = DALResolver.Instance.Resolve<IDALValidTip>();
             //创建临时数据表
             dal.CreateVaildTipTemp();
 
@@ -667,9 +657,8 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         {
             try
             {
-                bool result = true;
                 Validate(dataSet, tableSetting, split);
-                result = SaveModelValidtipListToCvs();
+                bool result = SaveModelValidtipListToCvs();
                 return result;
             }
             catch (Exception ex)
@@ -689,12 +678,12 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
 
             if (!string.IsNullOrEmpty(dwdm))
             {
-                dal.Delete((DbTransaction)null, dwdm, "", null, null);
+                dal.Delete(null, dwdm, "", null, null);
             }
             else
             {
                 //删掉校级公式和区县公告校的公式
-                dal.DeleteByDQDM((DbTransaction)null,dqdm, vaildateRange,"");
+                dal.DeleteByDQDM(null,dqdm, vaildateRange,"");
             }
                
             dal.CopyDataFromTemp();
@@ -751,9 +740,8 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         {
             try
             {
-                bool result = true;
                 Validate(data, tableSetting, split);
-                result = SaveModelValidtipList();
+                bool result = SaveModelValidtipList();
                 Deletjblrdbvalidtip();
                 return result;
             }
@@ -772,9 +760,8 @@ namespace Beldevo.Year_2020_Rep.Formula.ValidTipService
         {
             try
             {
-                bool result = true;
                 Validate(data, tableSetting, split);
-                result = SaveModelValidtipListTempCheck(tableSetting);
+                bool result = SaveModelValidtipListTempCheck(tableSetting);
                 return result;
             }
             catch (Exception ex)

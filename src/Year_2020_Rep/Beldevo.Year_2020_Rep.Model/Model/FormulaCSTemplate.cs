@@ -30,15 +30,6 @@ namespace Beldevo.Year_"+ UserContext.Instance.CurrentYear.ToString() + @"_Rep.R
 {
     public class FormulaCSRun : MarshalByRefObject
     {";
-        private string subs(string str, int start, int length)
-        {
-            string result = string.Empty;
-            if (str != null && str.Length >= start && str.Length >= start + length - 1)
-            {
-                result = str.Substring(start - 1, length);
-            }
-            return result;
-        }
 
         public static string TemplateStrEnd = @"
         private double max(params double[] nums)

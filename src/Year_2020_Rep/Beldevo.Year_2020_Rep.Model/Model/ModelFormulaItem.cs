@@ -220,8 +220,7 @@ namespace Beldevo.Model
                     result = IntermediateResultsList[i].IsSameValue(param.IntermediateResultsList[i]);
                 }
             }
-            bool flag = false;
-            flag = result
+            bool flag = result
             && param.FormulaID == this._FormulaID
             && param.JBDM == this._JBDM
             && param.Formula == this._Formula
@@ -279,8 +278,7 @@ namespace Beldevo.Model
                     break;
                 }
             }
-            ObservableCollection<ModelParamMapColumn> temp = this.ModelParamMapColumnList;
-            RemoveNumStrParam(temp);
+            RemoveNumStrParam(this.ModelParamMapColumnList);
             foreach (var item in this.IntermediateResultsList)
             {
                 RemoveNumStrParam(item.ModelParamMapColumnList);
